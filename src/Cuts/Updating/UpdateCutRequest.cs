@@ -1,0 +1,12 @@
+using Platform.Products.Storage.Cuts;
+
+namespace Platform.Products.LegacyRussian.Cuts.Updating;
+
+/// <summary>
+/// Both lists are optional. Null means keep the current list.
+/// </summary>
+public class UpdateCutRequest : IWithFeatureAndBrandIds
+{
+    public  IdDto[]? Brands { get; set; } = null!;
+    public  IdDto[]?Features { get; set; } = null!;
+}

@@ -1,0 +1,11 @@
+namespace Platform.Products.LegacyRussian.Facets.Management;
+
+using System;
+
+public class FacetBrandRequest
+{
+    /// <summary>
+    /// Nullable, so a body may leave out the brand id.
+    /// </summary>
+    public Guid? Id { get; set; }
+}
