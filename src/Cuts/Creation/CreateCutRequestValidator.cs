@@ -1,6 +1,5 @@
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
-using Platform.Products.LegacyRussian.Cuts.Facets;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Cuts;
 using Core.Storage.EntityFrameworkCore;

@@ -1,7 +1,6 @@
 using Core.Eventing;
 using Core.Storage.EntityFrameworkCore;
 using FluentValidation;
-using Platform.Products.LegacyRussian.Cuts.Facets;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Cuts;
 using Platform.Products.Storage.Cuts.Brands;

@@ -23,15 +23,15 @@ public class CutIdsRetriever
         var query = !string.IsNullOrWhiteSpace(facetName)
             ? _dbContext.Cuts
                 .FromSqlRaw(
-                    $"select c.* from {_dbContext.Model.FindEntityType(typeof(Cut))!.GetTableName()} c " +
-                         $"where {{0}} ~* ({FacetNameSearchRegexBuilder.BuildSql("^^*")} || c.name)", facetName
+                    $"select c.* from {_dbContext.Model.FindEntityType(typeof(Platform.Products.Storage.Cuts.Cut))!.GetTableName()} c " +
+                         $"where {{0}} ~* ({FacetNameSearchRegexBuilder.BuildSql("^^*", false)} || c.name)", facetName
                 )
             : _dbContext.Cuts.AsQueryable();
 
         // Only Id is projected and nothing is tracked.
         query = query
                .AsNoTracking()
-               .Select(c => new Cut { Id = c.Id })
+               .Select(c => new Platform.Products.Storage.Cuts.Cut { Id = c.Id })
             ;
 
         var records = query.AsAsyncEnumerable()

@@ -1,8 +1,8 @@
 using System.Collections.Immutable;
 using System.Runtime.CompilerServices;
 using Core.Contracts.Http;
+using Core.Storage.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
-using Platform.Products.Core.Contracts.Cuts.Retrieval;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Cuts;
 using Platform.Products.Storage.Cuts.Features;
@@ -73,7 +73,7 @@ public class CutRetriever
             {
                 Id = cut.Id,
                 Name = cut.Name,
-                Status = cut.Status
+                Status = (CutStatus)cut.Status
             };
         }
     }
@@ -107,7 +107,7 @@ public class CutRetriever
 
         if (status.HasValue)
         {
-            cuts = cuts.Where(c => c.Status == status.Value);
+            cuts = cuts.Where(c => c.Status == (Storage.Cuts.CutStatus)status.Value);
         }
 
         // A null or empty ids list means no id filter, not an empty result.
@@ -153,7 +153,7 @@ public class CutRetriever
                 Name = cut.Name,
                 CreatedAt = cut.CreatedAt,
                 UpdatedAt = cut.UpdatedAt,
-                Status = cut.Status,
+                Status = (CutStatus)cut.Status,
                 Brands = cut.CutBrands
                     .Select(cb => cb.Brand)
                     .Select(b => new IdNameDto

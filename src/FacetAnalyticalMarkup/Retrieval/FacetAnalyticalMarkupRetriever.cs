@@ -22,7 +22,7 @@ namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval
         /// <summary>
         /// A token the caller passes through WithCancellation also reaches the query.
         /// </summary>
-        public async IAsyncEnumerable<Platform.Products.Contracts.FacetAnalyticalMarkups.FacetAnalyticalMarkup> Enumerate(
+        public async IAsyncEnumerable<FacetAnalyticalMarkup> Enumerate(
             IEnumerable<Guid>? facetIds = null,
             [EnumeratorCancellation] CancellationToken ct = default)
         {
@@ -47,11 +47,11 @@ namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval
             // ends.
             await foreach (var facetAnalyticalMarkup in faMarkups.AsAsyncEnumerable().WithCancellation(ct))
             {
-                yield return new Platform.Products.Contracts.FacetAnalyticalMarkups.FacetAnalyticalMarkup
+                yield return new FacetAnalyticalMarkup
                 {
                     Id = facetAnalyticalMarkup.FacetId,
                     FacetId = facetAnalyticalMarkup.FacetId,
-                    Status = facetAnalyticalMarkup.Status,
+                    Status = (FacetAnalyticalMarkupStatus)facetAnalyticalMarkup.Status,
                     UpdatedAt = facetAnalyticalMarkup.UpdatedAt,
                     Brands = facetAnalyticalMarkup.Brands
                         .Select(famb => new Core.Contracts.Http.IdNameDto

@@ -33,7 +33,7 @@ public class MarkupStatusUpdaterByCutChangedEvent(
     public async Task Consume(CutCreatedEvent @event, CancellationToken ct = default)
     {
         // Created cuts select facets by cut name; updated and deleted cuts select by
-        // cutIdExcluding with the cut id.
+        // cutId with the cut id.
         await foreach (var ids in idsRetriever.Enumerate(@event.CutName, ct: ct).BatchAsync(10_000u, ct))
         {
             // Materialized once so the update and the emitted event carry the same ids.
@@ -52,7 +52,7 @@ public class MarkupStatusUpdaterByCutChangedEvent(
 
     public async Task Consume(CutUpdatedEvent @event, CancellationToken ct = default)
     {
-        await foreach (var ids in idsRetriever.Enumerate(cutIdExcluding: @event.CutId, ct: ct).BatchAsync(10_000u, ct))
+        await foreach (var ids in idsRetriever.Enumerate(cutId: @event.CutId, ct: ct).BatchAsync(10_000u, ct))
         {
             var idsBatch = ids.ToImmutableArray();
             await using var transaction = await dbContext.Database.BeginTransactionAsync(ct);
@@ -66,7 +66,7 @@ public class MarkupStatusUpdaterByCutChangedEvent(
     
     public async Task Consume(CutDeletedEvent @event, CancellationToken ct = default)
     {
-        await foreach (var ids in idsRetriever.Enumerate(cutIdExcluding: @event.CutId, ct: ct).BatchAsync(10_000u, ct))
+        await foreach (var ids in idsRetriever.Enumerate(cutId: @event.CutId, ct: ct).BatchAsync(10_000u, ct))
         {
             var idsBatch = ids.ToImmutableArray();
             await using var transaction = await dbContext.Database.BeginTransactionAsync(ct);

@@ -44,11 +44,11 @@ public class FacetWordsCreator
             // created_at is stamped in UTC by the database.
             await connection.ExecuteAsync(
                 "INSERT INTO facet_word (facet_id, word_id, created_at) VALUES (@FacetId, @WordId, now() at time zone 'utc') ON CONFLICT DO NOTHING",
-                new { FacetId = facetId, WordId = word.wordId }
+                new { FacetId = facetId, WordId = word.Id }
             );
         }
 
         // Counts are incremented once for each entry in createdWords.
-        await _wordUpdater.BatchIncrementFacetCounts(createdWords.Select(w => w.wordId));
+        await _wordUpdater.BatchIncrementFacetCounts(createdWords.Select(w => w.Id));
     }
 }

@@ -147,9 +147,9 @@ public class GetBrandSuggestionsRequest
         IQueryable<Storage.Brands.Brand> source) => SortBy switch
         {
             BrandSortType.Name => source.OrderByWithOrderDirection(x => x.Name,
-                sortDirection: SortDirection ?? SortOptionsDirection.Asc),
+                sortDirection: SortDirection ?? SortOptionsDirection.Ascending),
             BrandSortType.CreatedAt => source.OrderByWithOrderDirection(x => x.CreatedAt,
-                sortDirection: SortDirection ?? SortOptionsDirection.Desc),
+                sortDirection: SortDirection ?? SortOptionsDirection.Descending),
             _ => throw new ArgumentOutOfRangeException()
         };
 

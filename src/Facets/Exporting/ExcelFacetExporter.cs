@@ -44,7 +44,7 @@ public class ExcelFacetExporter :
         return MapFacetToFacetRow(facets).ToImmutableList();
     }
 
-    private IEnumerable<FacetRow> MapFacetToFacetRow(IEnumerable<Facet> facets)
+    private IEnumerable<FacetRow> MapFacetToFacetRow(IEnumerable<Storage.Facets.Facet> facets)
     {
         // Properties is JSON. A facet with no properties, or one missing a key, gets empty weight,
         // volume and fat cells.
@@ -89,8 +89,5 @@ public class ExcelFacetExporter :
         _propertiesConverter = propertiesConverter;
         _exportOptions = exportOptions.Value;
         _facetsRetriever = facetsRetriever;
-        
-        // EPPlus requires a license context before use. This is a static, process-wide setting.
-        ExcelPackage.LicenseContext = LicenseContext.Commercial;
     }
 }

@@ -25,7 +25,7 @@ public class Facet
   public IReadOnlyCollection<FacetCut>? Cuts { get; set; }
   public IReadOnlyCollection<FacetCut>? SuggestedCuts { get; set; }
   public IReadOnlyCollection<string>? NameWordParts { get; set; }
-  public FacetAnalyticalMarkup? AnalyticalMarkup { get; set; }
+  public FacetAnalyticalMarkup.Retrieval.FacetAnalyticalMarkup? AnalyticalMarkup { get; set; }
   public uint MarkedUpByCutsPercent { get; set; }
 }
 

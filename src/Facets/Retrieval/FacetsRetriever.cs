@@ -6,6 +6,7 @@ using Platform.Products.LegacyRussian.FacetCuts.Retrieval;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using Core.Contracts.Http;
+using Core.Storage.EntityFrameworkCore;
 using AutoMapper;
 using Core.Storage.EntityFrameworkCore.Http;
 using Core.TextTransformation.QueryTranslation;

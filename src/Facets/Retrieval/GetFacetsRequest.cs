@@ -10,7 +10,7 @@ namespace Platform.Products.LegacyRussian.Facets.Retrieval;
 /// Filter and sort options for listing facets; SortQueryable turns SortBy and SortDirection into an
 /// ordering.
 /// </summary>
-public class GetFacetsRequest : IQueryableSortOptions<Facet, GetFacetsRequest.FacetsQuerySortType>
+public class GetFacetsRequest : IQueryableSortOptions<Storage.Facets.Facet, GetFacetsRequest.FacetsQuerySortType>
 {
     public IReadOnlyCollection<Guid> Ids { get; set; }
     
@@ -100,23 +100,23 @@ public class GetFacetsRequest : IQueryableSortOptions<Facet, GetFacetsRequest.Fa
     /// Returns an ordered query so callers can add ThenBy keys; an unknown SortBy throws
     /// ArgumentOutOfRangeException.
     /// </summary>
-    public IOrderedQueryable<Facet> SortQueryable(IQueryable<Facet> source)
+    public IOrderedQueryable<Storage.Facets.Facet> SortQueryable(IQueryable<Storage.Facets.Facet> source)
     {
         switch (SortBy)
         {
             case FacetsQuerySortType.Name:
-                return source.OrderByWithOrderDirection(x => x.Name, SortDirection ?? SortOptionsDirection.ASC);
+                return source.OrderByWithOrderDirection(x => x.Name, SortDirection ?? SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.Brand:
                 // Ascending puts branded rows first, then by brand name; descending puts unbranded
                 // rows first. Unlike the other keys, a null direction throws here.
                 return SortDirection switch
                 {
-                    SortOptionsDirection.ASC =>
+                    SortOptionsDirection.Ascending =>
                         source
                             .OrderByDescending(x => x.Brand != null)
                             .ThenBy(x => x.Brand.Name),
-                    SortOptionsDirection.DESC =>
+                    SortOptionsDirection.Descending =>
                         source
                             .OrderBy(x => x.Brand != null)
                             .ThenByDescending(x => x.Brand.Name),
@@ -125,36 +125,36 @@ public class GetFacetsRequest : IQueryableSortOptions<Facet, GetFacetsRequest.Fa
 
             case FacetsQuerySortType.CreatedAt:
                 // Newest first unless a direction is given.
-                return source.OrderByWithOrderDirection(x => x.CreatedAt, SortDirection ?? SortOptionsDirection.DESC);
+                return source.OrderByWithOrderDirection(x => x.CreatedAt, SortDirection ?? SortOptionsDirection.Descending);
 
             case FacetsQuerySortType.UpdatedAt:
-                return source.OrderByWithOrderDirection(x => x.UpdatedAt, SortDirection ?? SortOptionsDirection.ASC);
+                return source.OrderByWithOrderDirection(x => x.UpdatedAt, SortDirection ?? SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.Barcode:
-                return source.OrderByWithOrderDirection(x => x.Barcode, SortDirection ?? SortOptionsDirection.ASC);
+                return source.OrderByWithOrderDirection(x => x.Barcode, SortDirection ?? SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.Retailer:
-                return source.OrderByWithOrderDirection(x => x.CreatedAt, SortOptionsDirection.ASC);
+                return source.OrderByWithOrderDirection(x => x.CreatedAt, SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.MarkedUpByCutsPercent:
                 return source.OrderByWithOrderDirection(
                     x => x.MarkedUpByCutsPercent,
-                    SortDirection ?? SortOptionsDirection.DESC);
+                    SortDirection ?? SortOptionsDirection.Descending);
 
             case FacetsQuerySortType.TotalAmountForOneMonth:
                 return source.OrderByWithOrderDirection(
                     x => x.TotalAmountForOneMonth,
-                    SortDirection ?? SortOptionsDirection.DESC);
+                    SortDirection ?? SortOptionsDirection.Descending);
 
             case FacetsQuerySortType.TotalAmountForThreeMonths:
                 return source.OrderByWithOrderDirection(
                     x => x.TotalAmountForThreeMonths,
-                    SortDirection ?? SortOptionsDirection.DESC);
+                    SortDirection ?? SortOptionsDirection.Descending);
 
             case FacetsQuerySortType.TotalAmountForSixMonths:
                 return source.OrderByWithOrderDirection(
                     x => x.TotalAmountForSixMonths,
-                    SortDirection ?? SortOptionsDirection.DESC);
+                    SortDirection ?? SortOptionsDirection.Descending);
 
             default:
                 throw new ArgumentOutOfRangeException();

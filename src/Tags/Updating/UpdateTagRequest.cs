@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Platform.Products.LegacyRussian.Tags.Retrieval;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Tags;
-using Supplies.Storage;
 
 namespace Platform.Products.LegacyRussian.Tags.Updating;
 

@@ -6,7 +6,6 @@ using Dapper;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Words;
-using Supplies.Storage;
 
 namespace Platform.Products.LegacyRussian.Words.Creation;
 

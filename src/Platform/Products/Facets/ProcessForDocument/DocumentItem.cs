@@ -1,6 +1,7 @@
 namespace Platform.Products.Facets.ProcessForDocument;
 
 /// <summary>
+/// One receipt line: position, raw name before preprocessing, and GTIN.
 /// Position identifies the receipt line and becomes FacetMatch.Index.
 /// </summary>
-public record DocumentItem(uint Position, string Name, string Gtin);
+public sealed record DocumentItem(uint Position, string Name, string Gtin);

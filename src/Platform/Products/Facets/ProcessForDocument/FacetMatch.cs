@@ -3,12 +3,12 @@ using Core.Contracts;
 namespace Platform.Products.Facets.ProcessForDocument;
 
 /// <summary>
-/// Ties one receipt line position to its facet, legacy tags and brand.
+/// Ties one receipt line index to its facet, tags and brand.
 /// </summary>
 public record FacetMatch(
-    uint Position,
-    Guid FacetId,
+    uint Index,
+    Guid Id,
     string Name,
     string Gtin,
-    IReadOnlyCollection<IdName> LegacyTags,
-    IdName? LegacyBrand);
+    IReadOnlyCollection<IdName> Tags,
+    IdName? Brand);

@@ -1,6 +1,0 @@
-namespace Platform.Products.Facets.ProcessForDocument;
-
-/// <summary>
-/// One receipt line: position, raw name before preprocessing, and GTIN.
-/// </summary>
-public sealed record DocumentItem(uint Position, string Name, string Gtin);
