@@ -1,7 +1,13 @@
 using Microsoft.Extensions.DependencyInjection;
+using Platform.Products.FacetProcessing;
+using Platform.Products.LegacyRussian.Facets.BrandsManagement;
+using Platform.Products.LegacyRussian.Facets.Compat;
+using Platform.Products.LegacyRussian.Facets.Exporting;
+using Platform.Products.LegacyRussian.Facets.Importing;
 using Platform.Products.LegacyRussian.Facets.Management;
 using Platform.Products.LegacyRussian.Facets.Retrieval;
 using Platform.Products.LegacyRussian.Facets.MarkedUpByCutsPercent;
+using Platform.Products.LegacyRussian.Facets.TagsManagement;
 
 namespace Platform.Products.LegacyRussian.Facets;
 
@@ -14,6 +20,14 @@ public static class ServiceCollectionExtensions
         return services
             .AddFacetsRetrieval()
             .AddFacetManagement()
-            .AddFacetsMarkedUpByCutsPercentProcessors();
+            .AddFacetsMarkedUpByCutsPercentProcessors()
+            .AddScoped<FacetV1CompatibilityBridge>()
+            .AddScoped<BrandsCreator>()
+            .AddScoped<BrandsRetriever>()
+            .AddScoped<FacetTagsCreator>()
+            .AddScoped<FacetTagsRetriever>()
+            .AddScoped<IExcelFacetExporter, ExcelFacetExporter>()
+            .AddScoped<IExcelFacetImporter, ExcelFacetImporter>()
+            .AddSingleton<IFacetNamePreprocessor, FacetNamePreprocessor>();
     }
 }

@@ -18,7 +18,7 @@ public class CreateCutRequestValidator : AbstractValidator<CreateCutRequest>
             .WithMessage("tooShort")
             .MaximumLength(50)
             .WithMessage("tooLong")
-            .MustAsync(async (name, ct) =>
+            .MustAsync(async (name, ct) => name is null ||
                 !await dbContext.Cuts.NotDeleted().AnyAsync(c => c.Name == name.ToLowerInvariant().Trim(), ct))
             .WithMessage("duplicate");
 

@@ -39,8 +39,8 @@ public class CutStatusUpdaterByCutCompletedEvents :
             return;
         }
 
-        // Completed creation and completed updating both leave the cut in Processing.
-        cut.Status = CutStatus.Processing;
+        // Completed creation and completed updating both leave the cut Ready.
+        cut.Status = CutStatus.Ready;
         cut.UpdatedAt = DateTime.UtcNow;
 
         await _dbContext.SaveChangesAsync(ct);
@@ -57,7 +57,7 @@ public class CutStatusUpdaterByCutCompletedEvents :
             return;
         }
 
-        cut.Status = CutStatus.Processing;
+        cut.Status = CutStatus.Ready;
         cut.UpdatedAt = DateTime.UtcNow;
 
         await _dbContext.SaveChangesAsync(ct);

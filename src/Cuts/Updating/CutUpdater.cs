@@ -46,7 +46,7 @@ public class CutUpdater
         }
 
         // A cut already marked Updating is rejected until a completion event sets it back to
-        // Processing.
+        // Ready.
         if (cut.Status == CutStatus.Updating)
         {
             throw new ValidationException(new[] { new FluentValidation.Results.ValidationFailure("@", "locked") });

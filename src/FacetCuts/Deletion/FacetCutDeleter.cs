@@ -32,14 +32,14 @@ public class FacetCutDeleter
 		// The connection belongs to the context, so Dapper runs on the context's connection.
 		var connection = await _dbContext.Database.GetOpenConnectionAsync(ct);
 
-		// Each facet loses all of its links, whatever cut ids are passed. The cut ids are only
-		// carried in the event.
+		// Each facet loses only its links to the given cuts.
 		foreach (var fid in idsArray)
 			await connection.ExecuteAsync(
-				"DELETE FROM facet_cut WHERE facet_id = @FacetId",
+				"DELETE FROM facet_cut WHERE facet_id = @FacetId AND cut_id = ANY(@CutIds)",
 				new
 				{
-					FacetId = fid
+					FacetId = fid,
+					CutIds = cutIdsArray
 				}
 			);
 

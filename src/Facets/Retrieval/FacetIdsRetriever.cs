@@ -28,7 +28,7 @@ public class FacetIdsRetriever
     CancellationToken ct = default)
   {
     var facetTableName = _dbContext.Model.FindEntityType(typeof(StorageFacet))!.GetTableName();
-    var facetCutTableName = _dbContext.Model.FindEntityType(typeof(FacetCut))!.GetTableName();
+    var facetCutTableName = _dbContext.Model.FindEntityType(typeof(Storage.Facets.Cuts.FacetCut))!.GetTableName();
 
     IQueryable<StorageFacet?> queryable;
 
