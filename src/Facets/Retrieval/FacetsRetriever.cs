@@ -129,7 +129,7 @@ public class FacetsRetriever
             // A malformed full-text name query only fails when PostgreSQL parses the tsquery at
             // execution, with SQLSTATE 42601 from the tsquery parser. That case returns an empty
             // result instead of an error, and every other Postgres error is rethrown.
-            if (p.Data.Contains("Code") && (string)p.Data["Code"]! == "42601" &&
+            if (p.Data.Contains("SqlState") && (string)p.Data["SqlState"]! == "42601" &&
                 (p.Data.Contains("Routine") && (string)p.Data["Routine"]! == "gettoken_query" || p.File == "tsquery.c"))
             {
                 return Array.Empty<(Platform.Products.Storage.Facets.Facet f, Facet r)>();
@@ -212,16 +212,12 @@ public class FacetsRetriever
         
         if (pageRequest.IncludeProperties != null)
         {
-            query = _dbContext
-                .Facets
-                .WhereIncludedProperties(pageRequest.IncludeProperties);
+            query = query.WhereIncludedProperties(pageRequest.IncludeProperties);
         }
         
         if (pageRequest.ExcludeProperties != null)
         {
-            query = _dbContext
-                .Facets
-                .WhereExcludedProperties(pageRequest.ExcludeProperties);
+            query = query.WhereExcludedProperties(pageRequest.ExcludeProperties);
         }
         
         if (pageRequest.IncludeTags != null)
