@@ -119,9 +119,11 @@ public sealed class FacetV1CompatibilityBridge(
                     .Select(ft => ft.Tag)
                     .ToImmutableArray();
 
+                var tagEntryIds = new List<Guid>();
                 foreach (var tag in tags)
                 {
                     var tagEntry = await EnsureTag(tag.Id, tag.Name);
+                    tagEntryIds.Add(tagEntry.Id);
 
                     // Compared by the campaign tag id, which can differ from the source id.
                     if (facet.FacetTags.All(ft => ft.TagId != tagEntry.Id))
@@ -140,7 +142,7 @@ public sealed class FacetV1CompatibilityBridge(
 
                 // Removing leftovers.
                 var tagEntries = facet.FacetTags
-                    .Where(ft => !tags.Select(t => t.Id).Contains(ft.TagId));
+                    .Where(ft => !tagEntryIds.Contains(ft.TagId));
 
                 dbContext.FacetTags.RemoveRange(tagEntries);
             }

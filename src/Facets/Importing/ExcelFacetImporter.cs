@@ -107,6 +107,7 @@ public class ExcelFacetImporter : BaseExcelImporter<FacetRow, ProductDbContext>,
                 }
 
                 facet.Brand = brand;
+                facet.BrandId = brand?.Id;
             });
 
 
