@@ -13,7 +13,7 @@ public class CreateBrandOrTagRequestValidator : AbstractValidator<CreateBrandOrT
             {
                 // Trimmed and lowercased so that spacing or case variants of the reserved names
                 // are also rejected.
-                name = name.Trim().ToLowerInvariant();
+                name = name?.Trim().ToLowerInvariant();
 
                 return name != "без бренда" && name != "без тегов";
             })
