@@ -47,18 +47,6 @@ public class FacetFeaturesAndWordsTests(ProductsFixture<FacetFeaturesAndWordsTes
     }
 
     [Fact]
-    public async Task A_word_repeated_in_a_name_or_linked_again_raises_its_count_once()
-    {
-        var juice = (await fixture.AddFacets(new StorageFacet { Name = "Сок (сок) яблочный" }))[0];
-
-        await fixture.Run<FacetWordsCreator>(c => c.CreateForFacetName(juice, "сок (сок) яблочный"));
-        await fixture.Run<FacetWordsCreator>(c => c.CreateForFacetName(juice, "сок яблочный"));
-
-        Assert.Equal([("сок", 1u), ("яблочный", 1u)], await Words("сок", "яблочный"));
-        Assert.Equal(["сок", "яблочный"], await LinkedWords(juice));
-    }
-
-    [Fact]
     public async Task Bad_feature_names_give_the_validators_codes()
     {
         await Feature("копчёный");

@@ -38,20 +38,17 @@ public class FacetWordsCreator
         // Uses the context's own connection, so Dapper runs on the same connection as EF.
         var connection = await _dbContext.Database.GetOpenConnectionAsync();
 
-        var linkedWordIds = new List<Guid>();
         foreach (var word in createdWords)
         {
             // ON CONFLICT DO NOTHING means an existing facet-word link is left as it is.
             // created_at is stamped in UTC by the database.
-            if (await connection.ExecuteAsync(
+            await connection.ExecuteAsync(
                 "INSERT INTO facet_word (facet_id, word_id, created_at) VALUES (@FacetId, @WordId, now() at time zone 'utc') ON CONFLICT DO NOTHING",
                 new { FacetId = facetId, WordId = word.Id }
-            ) > 0)
-                linkedWordIds.Add(word.Id);
+            );
         }
 
-        // Counts are incremented once for each link inserted, so a repeated word or an existing
-        // link raises nothing.
-        await _wordUpdater.BatchIncrementFacetCounts(linkedWordIds);
+        // Counts are incremented once for each entry in createdWords.
+        await _wordUpdater.BatchIncrementFacetCounts(createdWords.Select(w => w.Id));
     }
 }
