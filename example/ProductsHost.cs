@@ -52,7 +52,7 @@ public static class ProductsHost
     {
         var assembly = typeof(ProductDbContext).Assembly;
         return services
-            .AddLogging(b => b.AddConsole().SetMinimumLevel(LogLevel.Warning))
+            .AddLogging(b => b.AddConsole().SetMinimumLevel(LogLevel.Error))
             .AddDbContext<ProductDbContext>(o => o.UseNpgsql(settings.Database("products")))
             .AddDbContext<CampaignDbContext>(o => o.UseNpgsql(settings.Database("campaign")))
             .AddDbContext<PublisherDbContext>(o => o.UseNpgsql(settings.Database("publishers")))
