@@ -97,6 +97,7 @@ public class BrandsAndTagsTests(ProductsFixture<BrandsAndTagsTests> fixture) : I
 
     private Task<List<string>> TagNames(params Guid[] ids) =>
         fixture.Run<ProductDbContext, List<string>>(db => db.Tags.Where(t => ids.Contains(t.Id)).Select(t => t.Name).OrderBy(n => n).ToListAsync());
+
     private static async Task<string[]> Codes<T>(Func<Task<T>> call) =>
         (await Assert.ThrowsAsync<ValidationException>(call)).Errors.Select(e => e.ErrorMessage).ToArray();
 
