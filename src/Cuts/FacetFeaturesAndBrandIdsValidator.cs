@@ -23,12 +23,12 @@ public class FacetFeaturesAndBrandIdsValidator : AbstractValidator<IWithFeatureA
                 {
                     // Ids are copied into an array first so that the Contains check can be
                     // translated into a database query.
-                    var ids = brands.Select(b => b.Id).ToImmutableArray();
+                    var ids = brands.Select(b => b.Id).Distinct().ToImmutableArray();
                     // Brands marked deleted are filtered out. Facet features below have no such
                     // filter.
                     return await dbContext.Brands.NotDeleted()
                         .AsQueryable()
-                        .Where(b => ids.Contains(b.Id)).AnyAsync(ct);
+                        .Where(b => ids.Contains(b.Id)).CountAsync(ct) == ids.Length;
                 })
                 .WithMessage("notFound");
         });
@@ -38,9 +38,9 @@ public class FacetFeaturesAndBrandIdsValidator : AbstractValidator<IWithFeatureA
             RuleFor(x => x.Features)
                 .MustAsync(async (tags, ct) =>
                 {
-                    var ids = tags.Select(t => t.Id).ToImmutableArray();
+                    var ids = tags.Select(t => t.Id).Distinct().ToImmutableArray();
                     return await dbContext.FacetFeatures.AsQueryable()
-                        .Where(t => ids.Contains(t.Id)).AnyAsync(ct);
+                        .Where(t => ids.Contains(t.Id)).CountAsync(ct) == ids.Length;
                 })
                 .WithMessage("notFound");
         });

@@ -41,6 +41,7 @@ public class ProductDbContext(DbContextOptions<ProductDbContext> options) : DbCo
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         modelBuilder.Entity<Facet>().HasGeneratedTsVectorColumn(f => f.NameTsv, "russian_nostop", f => new { f.Name });
+        modelBuilder.Entity<Facet>().HasIndex(f => new { f.Name, f.RetailerId }).IsUnique().AreNullsDistinct(false);
         modelBuilder.Entity<Facet>().HasOne(f => f.AnalyticalMarkup).WithOne().HasForeignKey<FacetAnalyticalMarkup>(m => m.FacetId);
         modelBuilder.Entity<FacetAnalyticalMarkup>().HasMany(m => m.Brands).WithOne().HasForeignKey(b => b.FacetId);
         modelBuilder.Entity<FacetAnalyticalMarkup>().HasMany(m => m.FacetFeatures).WithOne().HasForeignKey(f => f.FacetId);

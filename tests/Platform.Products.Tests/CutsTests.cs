@@ -112,23 +112,24 @@ public class CutsTests(ProductsFixture<CutsTests> fixture) : IClassFixture<Produ
         fixture.Run<CutIdsRetriever, List<Guid>>(r => r.Enumerate(facetName).ToListAsync().AsTask());
 
     [Fact]
-    public async Task Markup_drops_a_cut_whose_name_prefixes_another_and_deleting_one_cut_keeps_the_other_link()
+    public async Task Markup_drops_every_cut_whose_name_prefixes_another_and_deleting_one_cut_keeps_the_other_links()
     {
-        var facet = (await fixture.AddFacets(new StorageFacet { Name = "Хлеб бородинский" }))[0];
+        var facet = (await fixture.AddFacets(new StorageFacet { Name = "Хлеб бородинский нарезной" }))[0];
         var bread = await CreateCut("хлеб", await Brand("хлебозавод"));
         var borodinsky = await CreateCut("хлеб бородинский", feature: await Feature("ржаной"));
+        var sliced = await CreateCut("хлеб бородинский нарезной", feature: await Feature("нарезной"));
 
         var markup = await Markup(facet);
         Assert.Empty(markup.Brands);
-        Assert.Equal(["ржаной"], markup.Features.Select(f => f.Name));
+        Assert.Equal(["нарезной"], markup.Features.Select(f => f.Name));
 
         await fixture.Run<CutDeleter>(d => d.Delete(borodinsky));
         await fixture.WhenEventsHandled();
 
-        Assert.Equal([bread], await fixture.Run<FacetCutRetriever, List<Guid>>(r => r.Enumerate([facet]).Select(l => l.CutId).ToListAsync().AsTask()));
+        Assert.Equal(new[] { bread, sliced }.Order(), (await fixture.Run<FacetCutRetriever, List<Guid>>(r => r.Enumerate([facet]).Select(l => l.CutId).ToListAsync().AsTask())).Order());
         markup = await Markup(facet);
-        Assert.Equal(["хлебозавод"], markup.Brands.Select(b => b.Name));
-        Assert.Empty(markup.Features);
+        Assert.Empty(markup.Brands);
+        Assert.Equal(["нарезной"], markup.Features.Select(f => f.Name));
     }
 
     [Fact]
@@ -152,6 +153,7 @@ public class CutsTests(ProductsFixture<CutsTests> fixture) : IClassFixture<Produ
         Assert.Equal(["missing", "missing"], (await Codes("новый", [], null)).Where(c => c == "missing"));
         Assert.Equal(["notFound"], await Codes("новый", [Guid.NewGuid()], null));
         Assert.Equal(["notFound"], await Codes("новый", null, [Guid.NewGuid()]));
+        Assert.Equal(["notFound", "notFound"], await Codes("новый", [brand, Guid.NewGuid()], [await Feature("валидное"), Guid.NewGuid()]));
     }
 
     [Fact]
@@ -162,6 +164,7 @@ public class CutsTests(ProductsFixture<CutsTests> fixture) : IClassFixture<Produ
         var update = new UpdateCutRequest { Brands = [new IdDto { Id = brand }] };
 
         await SetStatus(cutId, StorageCutStatus.Updating);
+        Assert.Equal(CutStatus.Updating, (await GetCut(cutId)).Status);
         var locked = await Assert.ThrowsAsync<ValidationException>(() => fixture.Run<CutUpdater>(u => u.Update(cutId, update)));
         Assert.Equal("locked", locked.Errors.Single().ErrorMessage);
 

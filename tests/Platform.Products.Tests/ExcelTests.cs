@@ -135,12 +135,14 @@ public class ExcelTests(ProductsFixture<ExcelTests> fixture) : IClassFixture<Pro
     }
 
     [Fact]
-    public async Task Import_fails_bad_retailers_alone_and_markers_clear_brand_and_tags()
+    public async Task Import_fails_bad_retailers_and_a_doubled_tag_alone_and_markers_clear_brand_and_tags()
     {
         var link = Link("маркерный");
         var id = (await fixture.AddFacets(new StorageFacet { Name = "Маркеры", Brand = NewBrand("маркерный"), FacetTags = [link] }))[0];
+        await fixture.AddFacets(new StorageFacet { Name = "Маркеры ряженка", Brand = NewBrand("прежний"), FacetTags = [Link("прежний")] });
         await fixture.Run<ProductDbContext>(db =>
         {
+            db.Tags.AddRange(Link("дубль").Tag, Link("дубль").Tag);
             db.FacetTagsExport.Add(new() { Id = Guid.NewGuid(), FacetId = id, TagId = link.Tag.Id, CreatedAt = DateTimeOffset.UtcNow, UpdatedAt = DateTimeOffset.UtcNow });
             return db.SaveChangesAsync();
         });
@@ -149,9 +151,12 @@ public class ExcelTests(ProductsFixture<ExcelTests> fixture) : IClassFixture<Pro
         var result = await Import(
             ["Маркеры ритейлер", "не-guid"],
             ["Маркеры ритейлер", Guid.NewGuid().ToString()],
+            ["Маркеры ряженка", null, "Новобренд", "дубль"],
             ["Маркеры", null, "Без бренда", "без тегов"]);
 
-        Assert.Equal(new ExcelImportResult(1, 2), result);
+        Assert.Equal(new ExcelImportResult(1, 3), result);
+        var kept = await Shown("Маркеры ряженка");
+        Assert.Equal(("прежний", "прежний"), (kept.Brand?.Name, TagNames(kept).Single()));
         var cleared = await Shown("Маркеры");
         Assert.Null(cleared.Brand);
         Assert.Empty(cleared.FacetTags);

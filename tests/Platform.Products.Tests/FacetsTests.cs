@@ -127,8 +127,13 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
     }
 
     [Fact]
-    public async Task Updating_an_unknown_facet_or_with_empty_ids_fails()
+    public async Task Updating_an_unknown_facet_with_empty_ids_or_into_a_name_and_retailer_clash_fails()
     {
+        var ids = await fixture.AddFacets(new StorageFacet { Name = "Сметана Дубль", RetailerId = ProductsFixture<FacetsTests>.RetailerId },
+            new StorageFacet { Name = "Сметана Дубль", RetailerId = Guid.NewGuid() });
+        await Assert.ThrowsAsync<FacetNameAndRetailerInnConflictException>(() => fixture.Run<FacetManager, Facet>(m =>
+            m.Update(ids[1], new UpdateFacetRequest { RetailerId = ProductsFixture<FacetsTests>.RetailerId })));
+
         await Assert.ThrowsAsync<FacetNotFoundException>(() =>
             fixture.Run<FacetManager, Facet>(m => m.Update(Guid.NewGuid(), new UpdateFacetRequest())));
         var invalid = await Assert.ThrowsAsync<ValidationException>(() => fixture.Run<FacetManager, Facet>(m => m.Update(Guid.NewGuid(),
@@ -336,10 +341,11 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         await fixture.Run<ProductDbContext>(db => db.Cuts.Where(c => c.Id == pending)
             .ExecuteUpdateAsync(u => u.SetProperty(c => c.Status, Storage.Cuts.CutStatus.Processing)));
         await fixture.Run<ProductDbContext>(db => db.FacetAnalyticalMarkups.Where(m => m.FacetId == ids[1]).ExecuteDeleteAsync());
-        var word = Guid.NewGuid();
+        var (word, otherWord) = (Guid.NewGuid(), Guid.NewGuid());
         await fixture.Run<ProductDbContext>(db =>
         {
-            db.FacetWords.Add(new Storage.Facets.Words.FacetWord { FacetId = ids[1], WordId = word, CreatedAt = DateTime.UtcNow });
+            db.FacetWords.AddRange(new Storage.Facets.Words.FacetWord { FacetId = ids[1], WordId = word, CreatedAt = DateTime.UtcNow },
+                new Storage.Facets.Words.FacetWord { FacetId = ids[1], WordId = otherWord, CreatedAt = DateTime.UtcNow });
             return db.SaveChangesAsync();
         });
 
@@ -354,7 +360,13 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         Assert.Equal(["пельмени"], pelmeni.Cuts!.Select(c => c.Name));
         Assert.Equal(["пельмени"], pelmeni.AnalyticalMarkup!.Brands.Select(b => b.Name));
         Assert.Equal(["Пельмени Сибирские"], await Names(ids, new GetFacetsPageRequest { CutIds = [dumplings] }));
-        Assert.Equal(["Вареники, вишня"], await Names(ids, new GetFacetsPageRequest { WordIds = [word] }));
+        Assert.Equal(["Вареники, вишня"], await Names(ids, new GetFacetsPageRequest { WordIds = [word, otherWord] }));
+        await fixture.Run<ProductDbContext>(db =>
+        {
+            db.FacetCuts.Add(new Storage.Facets.Cuts.FacetCut { FacetId = ids[0], CutId = pending, CreatedAt = DateTime.UtcNow });
+            return db.SaveChangesAsync();
+        });
+        Assert.Equal(2u, await fixture.Run<FacetsRetriever, uint>(r => r.Count(new GetFacetsRequest { Ids = ids, CutIds = [dumplings, pending] })));
     }
 
     [Fact]

@@ -18,5 +18,10 @@ public enum CutStatus
     /// <summary>
     /// Срез в процесса создания.
     /// </summary>
-    InProcess = 2
+    InProcess = 2,
+
+    /// <summary>
+    /// Срез в процессе обновления.
+    /// </summary>
+    Updating = 3
 }

@@ -63,7 +63,6 @@ public class FacetAnalyticalMarkupFromCutsMerger
                     if (cut.Name.StartsWith(otherCut.Name) && cut != otherCut)
                     {
                         remainingCuts.Remove(otherCut);
-                        break;
                     }
                 }
             }

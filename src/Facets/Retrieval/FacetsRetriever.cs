@@ -160,17 +160,13 @@ public class FacetsRetriever
         if (pageRequest.CutIds?.Any() ?? false)
         {
             query = query
-                .Join(_dbContext.FacetCuts, f => f.Id, fc => fc.FacetId, (f, fc) => new { f, fc })
-                .Where(h => pageRequest.CutIds.Contains(h.fc.CutId))
-                .Select(h => h.f);
+                .Where(f => _dbContext.FacetCuts.Any(fc => fc.FacetId == f.Id && pageRequest.CutIds.Contains(fc.CutId)));
         }
         
         if (pageRequest.WordIds?.Any() ?? false)
         {
             query = query
-                .Join(_dbContext.FacetWords, f => f.Id, fw => fw.FacetId, (f, fw) => new { f, fw })
-                .Where(h => pageRequest.WordIds.Contains(h.fw.WordId))
-                .Select(h => h.f);
+                .Where(f => _dbContext.FacetWords.Any(fw => fw.FacetId == f.Id && pageRequest.WordIds.Contains(fw.WordId)));
         }
 
         if (pageRequest.AnalyticalMarkupStatus != null)
