@@ -3,7 +3,6 @@
 // the members this solution uses.
 using System.Reflection;
 using Core.ExcelProcessing.Reading;
-using Core.Storage.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using OfficeOpenXml;
 
@@ -140,11 +139,7 @@ namespace Core.ExcelProcessing
                 if (await TryProcessRow(row) is OkRowProcessingResult)
                     succeeded++;
                 else
-                {
-                    // What a failed row left pending must not be saved by the next row.
-                    DbContext.DetachAllEntities();
                     failed++;
-                }
             }
 
             return new ExcelImportResult(succeeded, failed);

@@ -20,10 +20,11 @@ public static class FacetNameSearchRegexBuilder
 
         if (shouldTransposeLetters)
         {
-            // All letter variants are joined into one alternation in place of the node.
+            // All letter variants are joined into one grouped alternation in place of the node, so
+            // the template's anchors apply to every variant.
             var transformedNodes = CyrillicToLatinLetterTransposer.GetTransforms(node).ToList();
 
-            var nodesConcatted = string.Join('|', transformedNodes);
+            var nodesConcatted = $"({string.Join('|', transformedNodes)})";
 
             // Single quotes are doubled so the literal stays closed. The template's own inner
             // quote is already doubled.
@@ -47,7 +48,7 @@ public static class FacetNameSearchRegexBuilder
         {
             var transformedNodes = CyrillicToLatinLetterTransposer.GetTransforms(node).ToList();
 
-            var nodesConcatted = string.Join('|', transformedNodes);
+            var nodesConcatted = $"({string.Join('|', transformedNodes)})";
 
             result = string.Format(regexTemplate, nodesConcatted);
         }

@@ -79,7 +79,7 @@ public class ExcelTests(ProductsFixture<ExcelTests> fixture) : IClassFixture<Pro
         var ids = await fixture.AddFacets(
             new StorageFacet { Name = "Экспорт молоко", Brand = NewBrand("простоквашино"), FacetTags = [Link("молочное"), Link("акция")],
                 Properties = """{"weight": "930", "volume": "1000", "fatContent": "2.5"}""" },
-            new StorageFacet { Name = "Экспорт хлеб" },
+            new StorageFacet { Name = "Экспорт хлеб", Properties = """{"weight": null}""" },
             new StorageFacet { Name = "Экспорт не выбран" });
 
         var file = await Export(ids[..2]);
@@ -111,7 +111,7 @@ public class ExcelTests(ProductsFixture<ExcelTests> fixture) : IClassFixture<Pro
 
         var result = await Import(
             ["  Импорт   сметана ", retailer, "Импорт бренд", "Молочное, скидка", "300", null, "20"],
-            ["Импорт кефир", null, "домик", "кисломолочное, скидка", "1000", null, "3.2"],
+            ["Импорт кефир", null, "домик", "кисломолочное, скидка,", "1000", null, "3.2"],
             [null, retailer, "ничей", "ничье"]);
 
         Assert.Equal(new ExcelImportResult(2, 1), result);

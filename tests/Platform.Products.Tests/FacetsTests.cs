@@ -120,14 +120,14 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
 
         facet = await Update(new UpdateFacetRequest { TagsMode = FacetTagUpdateMode.Remove, Tags = [new FacetTagRequest { Id = first.Id }] });
         Assert.Equal(["второй"], facet.Tags!.Select(t => t.Name));
-        Assert.Null(facet.RetailerId);
+        Assert.Equal(otherRetailer, facet.RetailerId);
         var live = await fixture.Run<ProductDbContext, List<Guid>>(db =>
             db.FacetTagsExport.Where(e => e.FacetId == id && e.DeletedAt == null).Select(e => e.TagId).ToListAsync());
         Assert.Equal([second.Id], live);
     }
 
     [Fact]
-    public async Task Updating_an_unknown_facet_with_empty_ids_or_into_a_name_and_retailer_clash_fails()
+    public async Task Updating_an_unknown_facet_or_brand_with_empty_ids_or_into_a_name_and_retailer_clash_fails()
     {
         var ids = await fixture.AddFacets(new StorageFacet { Name = "Сметана Дубль", RetailerId = ProductsFixture<FacetsTests>.RetailerId },
             new StorageFacet { Name = "Сметана Дубль", RetailerId = Guid.NewGuid() });
@@ -139,6 +139,9 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         var invalid = await Assert.ThrowsAsync<ValidationException>(() => fixture.Run<FacetManager, Facet>(m => m.Update(Guid.NewGuid(),
             new UpdateFacetRequest { Brand = new FacetBrandRequest { Id = Guid.Empty }, Tags = [new FacetTagRequest { Id = Guid.Empty }] })));
         Assert.Equal(["invalid", "invalid"], invalid.Errors.Select(e => e.ErrorMessage));
+        var unknownBrand = await Assert.ThrowsAsync<ValidationException>(() => fixture.Run<FacetManager, Facet>(m =>
+            m.Update(ids[0], new UpdateFacetRequest { Brand = new FacetBrandRequest { Id = Guid.NewGuid() } })));
+        Assert.Equal("notFound", unknownBrand.Errors.Single().ErrorMessage);
     }
 
     [Fact]
@@ -196,7 +199,8 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         var ids = await fixture.AddFacets(
             new StorageFacet { Name = "Соус томатный" },
             new StorageFacet { Name = "COYC сырный" },
-            new StorageFacet { Name = "Кетчуп к соусу" });
+            new StorageFacet { Name = "Кетчуп к соусу" },
+            new StorageFacet { Name = "Кетчуп к COYCу" });
 
         Assert.Equal(["Соус томатный"], await Names(ids, new GetFacetsPageRequest { Name = "соус*" }));
         Assert.Equal(["COYC сырный", "Соус томатный"], await Names(ids, new GetFacetsPageRequest
@@ -285,7 +289,7 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         var old = DateTime.UtcNow.AddDays(-1);
         var ids = await fixture.AddFacets(
             new StorageFacet { Name = "Сок Б", Barcode = "2", CreatedAt = old, MarkedUpByCutsPercent = 10, TotalAmountForOneMonth = 5, TotalAmountForThreeMonths = 1, TotalAmountForSixMonths = 9 },
-            new StorageFacet { Name = "Сок А", Barcode = "1", Brand = NewBrand("сок"), MarkedUpByCutsPercent = 90, TotalAmountForOneMonth = 1, TotalAmountForThreeMonths = 5, TotalAmountForSixMonths = 1 });
+            new StorageFacet { Name = "Сок А", Barcode = "1", Brand = NewBrand("сок"), RetailerId = ProductsFixture<FacetsTests>.RetailerId, MarkedUpByCutsPercent = 90, TotalAmountForOneMonth = 1, TotalAmountForThreeMonths = 5, TotalAmountForSixMonths = 1 });
         Task<string?[]> Sorted(GetFacetsRequest.FacetsQuerySortType sortBy, Core.Contracts.Http.SortOptionsDirection? direction = null) =>
             Names(ids, new GetFacetsPageRequest { SortBy = sortBy, SortDirection = direction });
         string?[] ab = ["Сок А", "Сок Б"], ba = ["Сок Б", "Сок А"];
@@ -295,14 +299,15 @@ public class FacetsTests(ProductsFixture<FacetsTests> fixture) : IClassFixture<P
         Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.Name));
         Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.Barcode));
         Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.UpdatedAt));
-        Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.Retailer));
+        Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.Retailer));
+        Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.Retailer, Core.Contracts.Http.SortOptionsDirection.Descending));
         Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.MarkedUpByCutsPercent));
         Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.TotalAmountForOneMonth));
         Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.TotalAmountForThreeMonths));
         Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.TotalAmountForSixMonths));
         Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.Brand, Core.Contracts.Http.SortOptionsDirection.Ascending));
         Assert.Equal(ba, await Sorted(GetFacetsRequest.FacetsQuerySortType.Brand, Core.Contracts.Http.SortOptionsDirection.Descending));
-        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => Sorted(GetFacetsRequest.FacetsQuerySortType.Brand));
+        Assert.Equal(ab, await Sorted(GetFacetsRequest.FacetsQuerySortType.Brand));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Core.RedisStorage;
 using MediatR;
 using Platform.Products.Contracts.Facets;
 using Platform.Products.Facets.ProcessForDocument;
@@ -53,12 +54,14 @@ public class ReceiptsTests(ProductsFixture<ReceiptsTests> fixture) : IClassFixtu
     }
 
     [Fact]
-    public async Task Refreshed_average_marked_up_by_cuts_percent_is_read_back()
+    public async Task The_average_marked_up_by_cuts_percent_is_absent_until_refreshed_and_then_read_back()
     {
         await fixture.AddFacets(
             new StorageFacet { Name = "Сыр", MarkedUpByCutsPercent = 10 },
             new StorageFacet { Name = "Хлеб", MarkedUpByCutsPercent = 25 },
             new StorageFacet { Name = "Чай", MarkedUpByCutsPercent = 26 });
+        await fixture.Run<IRedisDatabaseProvider>(p => p.GetDatabase().KeyDeleteAsync("products.facets.marked-up-by-cuts-percent.average"));
+        Assert.Null(await fixture.Run<Retriever, Average?>(r => r.Get()));
         var before = DateTimeOffset.UtcNow;
 
         await fixture.Run<Refresher>(r => r.Refresh());

@@ -40,6 +40,7 @@ public class FacetFeaturesRetriever
 
         if (!string.IsNullOrWhiteSpace(name))
         {
+            name = name.ToLowerInvariant().Trim();
             query = query.Where(lf => lf.Name.StartsWith(name));
         }
         
@@ -72,6 +73,7 @@ public class FacetFeaturesRetriever
 
         if (!string.IsNullOrWhiteSpace(name))
         {
+            name = name.ToLowerInvariant().Trim();
             query = query.Where(lf => lf.Name.StartsWith(name));
         }
 

@@ -62,15 +62,16 @@ public class BrandsRetriever
             .ToPageableReadOnlyCollectionAsync(request, ct);
 
         // Any prefix of the "no brand" text, such as "без", adds a synthetic entry with Guid.Empty
-        // as its id. It is placed first and counted in TotalCount.
+        // as its id. It is placed first on the first page and counted in TotalCount.
         if ("без бренда".StartsWith(request.Name))
         {
-            queryResult.Items = queryResult.Items.Prepend(
-                new IdNameDto
-                {
-                    Id = Guid.Empty,
-                    Name = "без бренда"
-                }).ToImmutableArray();
+            if (request.Page == 0)
+                queryResult.Items = queryResult.Items.Prepend(
+                    new IdNameDto
+                    {
+                        Id = Guid.Empty,
+                        Name = "без бренда"
+                    }).ToImmutableArray();
 
             queryResult.TotalCount += 1;
         }

@@ -46,8 +46,8 @@ public class ExcelFacetExporter :
 
     private IEnumerable<FacetRow> MapFacetToFacetRow(IEnumerable<Storage.Facets.Facet> facets)
     {
-        // Properties is JSON. A facet with no properties, or one missing a key, gets empty weight,
-        // volume and fat cells.
+        // Properties is JSON. A facet with no properties, or one missing a key or holding null
+        // for it, gets empty weight, volume and fat cells.
         return from facet in facets
             let properties = facet.Properties is not null 
                 ? _propertiesConverter.Deserialize(facet.Properties) 
@@ -60,13 +60,13 @@ public class ExcelFacetExporter :
                     string.Empty, 
                     (result, item) => result + item.Tag.Name + ", ").TrimEnd(',', ' '),
                 Weight = properties?.ContainsKey("weight") == true
-                    ? properties["weight"].ToString()
+                    ? properties["weight"]?.ToString()
                     : null,
                 Volume = properties?.ContainsKey("volume") == true
-                    ? properties["volume"].ToString()
+                    ? properties["volume"]?.ToString()
                     : null,
                 FatContent = properties?.ContainsKey("fatContent") == true
-                    ? properties["fatContent"].ToString()
+                    ? properties["fatContent"]?.ToString()
                     : null
             };
     }

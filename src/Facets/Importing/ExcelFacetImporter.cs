@@ -25,6 +25,7 @@ public class ExcelFacetImporter : BaseExcelImporter<FacetRow, ProductDbContext>,
     private readonly IJsonObjectConverter<JObject> _jsonObjectConverter;
     private readonly IFacetNamePreprocessor _facetNamePreprocessor;
     private readonly RetailersClient _retailersClient;
+    private readonly ILogger<ExcelFacetImporter> _logger;
 
     public ExcelFacetImporter(ProductDbContext dbContext, IJsonObjectConverter<JObject> jsonObjectConverter, IFacetNamePreprocessor facetNamePreprocessor, RetailersClient retailersClient, ILogger<ExcelFacetImporter> logger, FacetV1CompatibilityBridge compatBridge) : base(dbContext)
     {
@@ -32,6 +33,7 @@ public class ExcelFacetImporter : BaseExcelImporter<FacetRow, ProductDbContext>,
         _retailersClient = retailersClient;
         _compatBridge = compatBridge;
         _facetNamePreprocessor = facetNamePreprocessor;
+        _logger = logger;
     }
 
     protected override async Task<IRowProcessingResult> TryProcessRow(FacetRow row)
@@ -115,6 +117,7 @@ public class ExcelFacetImporter : BaseExcelImporter<FacetRow, ProductDbContext>,
             {
                 var tagsFromFile = val.Split(',')
                     .Select(o => o.ToLowerInvariant().Trim([' ', '\n', '\r', '\t', '\0']))
+                    .Where(o => o.Length > 0)
                     .Distinct()
                     .ToList();
 
@@ -190,8 +193,11 @@ public class ExcelFacetImporter : BaseExcelImporter<FacetRow, ProductDbContext>,
  
             return new OkRowProcessingResult();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger.LogError(ex, "Failed to import facet row `{Name}`", row.Name);
+            // What the failed row left pending must not be saved by the next row.
+            DbContext.DetachAllEntities();
             return new ErrorRowProcessingResult();
         }
     }

@@ -94,6 +94,7 @@ public class FacetManager
     {
         await new UpdateFacetRequestValidator().ValidateAndThrowAsync(request);
 
+        var updated = new List<(FacetVersion oldValue, FacetVersion newValue)>();
         try
         {
             var facetEntities = await _dbContext.Facets
@@ -106,7 +107,6 @@ public class FacetManager
                 .ToListAsync();
 
             var affectedCount = 0u;
-            var updated = new List<(FacetVersion oldValue, FacetVersion newValue)>();
             foreach (var facetEntity in facetEntities)
             {
                 var oldValue = CreateFacetVersion(facetEntity);
@@ -136,6 +136,9 @@ public class FacetManager
         catch (DbUpdateException ex)
         {
             _logger.LogError(ex, "Db update exception occured on updating facets");
+            // The facets saved before the failure still announce their change.
+            foreach (var tuple in updated)
+                await PublishFacetChanged(tuple.oldValue, tuple.newValue);
             throw new FacetNameAndRetailerInnConflictException();
         }
     }
@@ -167,6 +170,7 @@ public class FacetManager
         facet.Id = Guid.NewGuid();
         facet.CreatedAt = now;
         facet.UpdatedAt = now;
+        facet.DeletedAt = null;
 
         if (facet.RetailerId is not null)
         {
@@ -356,6 +360,9 @@ public class FacetManager
                 .NotDeleted()
                 .SingleOrDefaultAsync(x => x.Id == request.Brand.Id);
 
+                if (brand is null)
+                    throw new ValidationException(new[] { new FluentValidation.Results.ValidationFailure("brand", "notFound") });
+
                 facetEntity.BrandId = brand.Id;
                 facetEntity.Brand = brand;
             }
@@ -369,12 +376,10 @@ public class FacetManager
             }
         }
 
-        // For a retailer's facet the request value is applied as is, so a null RetailerId detaches
-        // it from its retailer.
+        // For a retailer's facet a given RetailerId moves it to that retailer; a null one leaves it
+        // unchanged, as for the other fields.
         if (request.RetailerId is not null && isParticularFacet)
             facetEntity.RetailerId = request.RetailerId;
-        else if (request.RetailerId is null && isParticularFacet)
-            facetEntity.RetailerId = null;
 
         facetEntity.UpdatedAt = DateTime.UtcNow;
         // Marks the whole entity as modified, which the bulk path needs because its entities were

@@ -109,8 +109,8 @@ public class GetFacetsRequest : IQueryableSortOptions<Storage.Facets.Facet, GetF
 
             case FacetsQuerySortType.Brand:
                 // Ascending puts branded rows first, then by brand name; descending puts unbranded
-                // rows first. Unlike the other keys, a null direction throws here.
-                return SortDirection switch
+                // rows first. A null direction is ascending.
+                return (SortDirection ?? SortOptionsDirection.Ascending) switch
                 {
                     SortOptionsDirection.Ascending =>
                         source
@@ -134,7 +134,7 @@ public class GetFacetsRequest : IQueryableSortOptions<Storage.Facets.Facet, GetF
                 return source.OrderByWithOrderDirection(x => x.Barcode, SortDirection ?? SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.Retailer:
-                return source.OrderByWithOrderDirection(x => x.CreatedAt, SortOptionsDirection.Ascending);
+                return source.OrderByWithOrderDirection(x => x.RetailerId, SortDirection ?? SortOptionsDirection.Ascending);
 
             case FacetsQuerySortType.MarkedUpByCutsPercent:
                 return source.OrderByWithOrderDirection(

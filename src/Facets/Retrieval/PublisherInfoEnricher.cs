@@ -54,6 +54,7 @@ public class PublisherInfoEnricher
 
         var dict = await _dbContext.Publishers
             .AsQueryable()
+            .Where(x => x.DeletedAt == null)
             .Where(x => publisherIds.Contains(x.Id))
             .Select(x => new
             {

@@ -43,15 +43,16 @@ public class FacetTagsRetriever
             .ToPageableReadOnlyCollectionAsync(request, ct);
 
         // When the query is a prefix of the "без тегов" label, a pseudo-entry with Guid.Empty id
-        // is put first on every page. TotalCount grows by one to match.
+        // is put first on the first page. TotalCount grows by one to match.
         if ("без тегов".StartsWith(request.Name))
         {
-            tags.Items = tags.Items.Prepend(new()
-                {
-                    Id = Guid.Empty,
-                    Name = "без тегов",
-                })
-                .ToImmutableArray();
+            if (request.Page == 0)
+                tags.Items = tags.Items.Prepend(new()
+                    {
+                        Id = Guid.Empty,
+                        Name = "без тегов",
+                    })
+                    .ToImmutableArray();
 
             tags.TotalCount++;
         }

@@ -74,6 +74,8 @@ public class TagUpdater
                 // This catches everything, including NotFoundException and validation errors, so
                 // one bad id never stops the rest.
                 _logger.LogError(exception, $"Failed to update tag id = `{id}`");
+                // A failed save must not be retried by the next id's save.
+                _dbContext.DetachAllEntities();
             }
         }
 

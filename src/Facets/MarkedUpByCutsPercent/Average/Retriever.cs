@@ -15,9 +15,9 @@ public class Retriever : CachedProcessor
     
     public async Task<Average> Get(CancellationToken ct = default)
     {
-        // Reads the JSON Refresher wrote under the same key; the key is absent until Refresh first
-        // runs.
+        // Reads the JSON Refresher wrote under the same key; the key is absent, and null is
+        // returned, until Refresh first runs.
         var value = await _cache.StringGetAsync(CacheKey);
-        return JsonConvert.DeserializeObject<Average>((string)value);
+        return value.IsNull ? null : JsonConvert.DeserializeObject<Average>((string)value);
     }
 }
