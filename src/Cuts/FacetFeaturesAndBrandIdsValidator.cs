@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Brands;
 using Platform.Products.Storage.Facets.Features;
 using Core.Storage.EntityFrameworkCore;
 

@@ -1,7 +1,6 @@
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Cuts;
 using Core.Storage.EntityFrameworkCore;
 
 namespace Platform.Products.LegacyRussian.Cuts.Creation;

@@ -1,5 +1,4 @@
 using Core.Eventing;
-using Core.Storage.EntityFrameworkCore;
 using FluentValidation;
 using Platform.Products.Storage;
 using Platform.Products.Storage.Cuts;

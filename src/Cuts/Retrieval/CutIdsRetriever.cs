@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.LegacyRussian.Facets;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Cuts;
 
 namespace Platform.Products.LegacyRussian.Cuts.Retrieval;
 

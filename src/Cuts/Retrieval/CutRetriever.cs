@@ -4,7 +4,6 @@ using Core.Contracts.Http;
 using Core.Storage.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Cuts;
 using Platform.Products.Storage.Cuts.Features;
 using IdNameDto = Core.Contracts.Http.IdNameDto;
 

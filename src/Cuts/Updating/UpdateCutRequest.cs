@@ -1,5 +1,3 @@
-using Platform.Products.Storage.Cuts;
-
 namespace Platform.Products.LegacyRussian.Cuts.Updating;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Dapper;
 using Microsoft.EntityFrameworkCore;
 
 using Platform.Products.Storage;
-using Platform.Products.Storage.Cuts.Brands;
 using Platform.Products.Storage.Cuts.Features;
 
 namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Merging;

@@ -1,12 +1,7 @@
-using System;
-using System.Collections.Generic;
 using System.Collections.Immutable;
-using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Facets.AnalyticalMarkups;
 
 namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval
 {

@@ -1,5 +1,4 @@
 using Core.Eventing;
-using Microsoft.EntityFrameworkCore;
 using Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Merging;
 using Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval;
 using Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Updating;

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Facets.Cuts;
 
 namespace Platform.Products.LegacyRussian.FacetCuts.Retrieval;
 

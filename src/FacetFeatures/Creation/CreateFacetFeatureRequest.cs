@@ -1,7 +1,6 @@
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Facets.Features;
 
 namespace Platform.Products.LegacyRussian.FacetFeatures.Creation;
 

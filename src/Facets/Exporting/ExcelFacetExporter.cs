@@ -1,17 +1,10 @@
 using System.Collections.Immutable;
-using Core.AsyncEnumerableExtensions;
 using Core.ExcelProcessing;
 using Core.Serialization;
 using FluentValidation;
 using FluentValidation.Results;
 using Microsoft.Extensions.Options;
-using OfficeOpenXml;
-using Platform.Products.LegacyRussian.Facets.Importing;
 using Platform.Products.LegacyRussian.Facets.Retrieval;
-using Platform.Products.Storage.Facets;
-using static System.Int32;
-
-using static System.Linq.Enumerable;
 
 namespace Platform.Products.LegacyRussian.Facets.Exporting;
 

@@ -1,6 +1,3 @@
-using System.ComponentModel.DataAnnotations;
-using Microsoft.Extensions.Configuration;
-
 namespace Platform.Products.LegacyRussian.Facets.Exporting;
 
 /// <summary>

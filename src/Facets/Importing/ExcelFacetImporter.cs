@@ -5,7 +5,6 @@ using FluentValidation;
 using FluentValidation.Results;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Products.FacetProcessing;
 using Platform.Products.LegacyRussian.Facets.Compat;

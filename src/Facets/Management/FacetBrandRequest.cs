@@ -1,7 +1,5 @@
 namespace Platform.Products.LegacyRussian.Facets.Management;
 
-using System;
-
 public class FacetBrandRequest
 {
     /// <summary>

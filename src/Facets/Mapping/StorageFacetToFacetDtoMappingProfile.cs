@@ -1,6 +1,5 @@
 namespace Platform.Products.LegacyRussian.Facets.Mapping;
 
-using System.Linq;
 using AutoMapper;
 using Core.Contracts.Http;
 using Retrieval;

@@ -1,9 +1,6 @@
-using System;
-using System.Collections.Generic;
 using System.Collections.Immutable;
 using Core.Contracts.Http;
 using Platform.Products.LegacyRussian.Cuts.Retrieval;
-using Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval;
 
 namespace Platform.Products.LegacyRussian.Facets.Retrieval;
 

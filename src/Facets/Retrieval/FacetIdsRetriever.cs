@@ -1,11 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
 using Core.Storage.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Facets;
 using StorageFacet = Platform.Products.Storage.Facets.Facet;
 
 namespace Platform.Products.LegacyRussian.Facets.Retrieval;

@@ -1,7 +1,5 @@
-using System.Linq.Expressions;
 using Core.Contracts.Http;
 using Core.Storage.EntityFrameworkCore.Http;
-using Platform.Products.Storage.Facets;
 using Platform.Products.Storage.Facets.AnalyticalMarkups;
 
 namespace Platform.Products.LegacyRussian.Facets.Retrieval;

@@ -2,7 +2,6 @@ using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Platform.Products.LegacyRussian.Tags.Retrieval;
 using Platform.Products.Storage;
-using Platform.Products.Storage.Tags;
 
 namespace Platform.Products.LegacyRussian.Tags.Updating;
 

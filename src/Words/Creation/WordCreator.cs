@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Data.Common;
-using System.Runtime.CompilerServices;
 using Core.Storage.EntityFrameworkCore;
 using Dapper;
 using Microsoft.EntityFrameworkCore;

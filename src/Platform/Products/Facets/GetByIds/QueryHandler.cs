@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Core.Extensions;
 using Platform.Products.Contracts.Facets;
 using Platform.Products.Contracts.Facets.GetByIds;
 using Platform.Products.Storage.Cassandra;

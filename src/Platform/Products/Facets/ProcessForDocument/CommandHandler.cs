@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using Core.Contracts;
 using MediatR;
-using Platform.Products.Facets.ProcessForDocument.ProcessInternationalFacets;
 using Platform.Products.LegacyRussian.Facets.Management;
 
 namespace Platform.Products.Facets.ProcessForDocument;
