@@ -35,11 +35,11 @@ public class FacetFeaturesAndBrandIdsValidator : AbstractValidator<IWithFeatureA
         When(x => x.Features?.Any() == true, () =>
         {
             RuleFor(x => x.Features)
-                .MustAsync(async (tags, ct) =>
+                .MustAsync(async (features, ct) =>
                 {
-                    var ids = tags.Select(t => t.Id).Distinct().ToImmutableArray();
+                    var ids = features.Select(f => f.Id).Distinct().ToImmutableArray();
                     return await dbContext.FacetFeatures.AsQueryable()
-                        .Where(t => ids.Contains(t.Id)).CountAsync(ct) == ids.Length;
+                        .Where(f => ids.Contains(f.Id)).CountAsync(ct) == ids.Length;
                 })
                 .WithMessage("notFound");
         });

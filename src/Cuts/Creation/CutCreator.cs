@@ -42,10 +42,10 @@ public class CutCreator
                     BrandId = b.Id,
                     CreatedAt = DateTime.UtcNow
                 }).ToList() ?? new List<CutBrand>(),
-                CutFacetFeatures = request.Features?.Distinct().Select(t => new CutFacetFeature()
+                CutFacetFeatures = request.Features?.Distinct().Select(f => new CutFacetFeature()
                 {
                     CutId = id,
-                    FacetFeatureId = t.Id,
+                    FacetFeatureId = f.Id,
                     CreatedAt = DateTimeOffset.UtcNow,
                 }).ToList() ?? new List<CutFacetFeature>()
             };

@@ -141,7 +141,7 @@ public class CutRetriever
                 .Include(c => c.CutBrands)
                 .ThenInclude(cb => cb.Brand)
                 .Include(c => c.CutFacetFeatures)
-                .ThenInclude(clf => clf.FacetFeature)
+                .ThenInclude(cff => cff.FacetFeature)
                 .NotDeleted()
                 .AsQueryable();
 
@@ -162,11 +162,11 @@ public class CutRetriever
                     })
                     .ToArray(),
                 Features = cut.CutFacetFeatures
-                    .Select(clf => clf.FacetFeature)
-                    .Select(t => new IdNameDto
+                    .Select(cff => cff.FacetFeature)
+                    .Select(f => new IdNameDto
                     {
-                        Id = t.Id,
-                        Name = t.Name
+                        Id = f.Id,
+                        Name = f.Name
                     })
                     .ToArray()
             };

@@ -36,7 +36,7 @@ public class CutUpdater
         
         var cut = await _dbContext.Cuts.NotDeleted()
             .Include(c => c.CutBrands).ThenInclude(cb => cb.Brand)
-            .Include(c => c.CutFacetFeatures).ThenInclude(clf => clf.FacetFeature)
+            .Include(c => c.CutFacetFeatures).ThenInclude(cff => cff.FacetFeature)
             .Where(c => c.Id == id)
             .SingleOrDefaultAsync();
 
@@ -70,7 +70,7 @@ public class CutUpdater
             cut.CutFacetFeatures.Clear();
             cut.CutFacetFeatures = request.Features
                 .Distinct()
-                .Select(t => new CutFacetFeature { CutId = id, FacetFeatureId = t.Id })
+                .Select(f => new CutFacetFeature { CutId = id, FacetFeatureId = f.Id })
                 .ToHashSet();
             updated = true;
         }

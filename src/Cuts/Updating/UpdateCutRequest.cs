@@ -5,6 +5,6 @@ namespace Platform.Products.LegacyRussian.Cuts.Updating;
 /// </summary>
 public class UpdateCutRequest : IWithFeatureAndBrandIds
 {
-    public  IdDto[]? Brands { get; set; } = null!;
-    public  IdDto[]?Features { get; set; } = null!;
+    public IdDto[]? Brands { get; set; }
+    public IdDto[]? Features { get; set; }
 }

@@ -100,7 +100,7 @@ public class FacetAnalyticalMarkupFromCutsMerger
             // Flattened into two parallel arrays of equal length so unnest pairs them by position:
             // facet F with features x and y becomes FacetIds [F, F] and FeatureIds [x, y].
             var facetFeatures = batchArray
-                .SelectMany(i => (IEnumerable<Guid>)i.FacetFeatureIds, (t, ffid) => new { t.FacetId, FeatureId = ffid })
+                .SelectMany(i => i.FacetFeatureIds, (t, ffid) => new { t.FacetId, FeatureId = ffid })
                 .ToImmutableArray();
 
             await db.ExecuteAsync(
@@ -115,7 +115,7 @@ public class FacetAnalyticalMarkupFromCutsMerger
                 });
 
             var brands = batchArray
-                .SelectMany(i => (IEnumerable<Guid>)i.BrandIds, (t, bid) => new { t.FacetId, BrandId = bid })
+                .SelectMany(i => i.BrandIds, (t, bid) => new { t.FacetId, BrandId = bid })
                 .ToImmutableArray();
             
             await db.ExecuteAsync(

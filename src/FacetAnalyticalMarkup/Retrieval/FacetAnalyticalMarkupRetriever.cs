@@ -28,7 +28,7 @@ namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval
                 .Include(fam => fam.Brands)
                 .ThenInclude(famb => famb.Brand)
                 .Include(fam => fam.FacetFeatures)
-                .ThenInclude(famlf => famlf.FacetFeature)
+                .ThenInclude(famff => famff.FacetFeature)
                 .AsQueryable();
 
             // A null or empty facetIds applies no filter, so every markup is returned rather than
@@ -55,10 +55,10 @@ namespace Platform.Products.LegacyRussian.FacetAnalyticalMarkup.Retrieval
                             Name = famb.Brand.Name
                         }).ToArray(),
                     Features = facetAnalyticalMarkup.FacetFeatures
-                        .Select(famlf => new Core.Contracts.Http.IdNameDto
+                        .Select(famff => new Core.Contracts.Http.IdNameDto
                         {
-                            Id = famlf.FacetFeatureId,
-                            Name = famlf.FacetFeature.Name
+                            Id = famff.FacetFeatureId,
+                            Name = famff.FacetFeature.Name
                         }).ToArray()
                 };
             }

@@ -31,8 +31,7 @@ public class FacetCutCreator
 
 		// This pairs every facet with every cut. For example, 2 facets and 3 cuts give 6 rows.
 		var resultingItems = facetIdsArray
-			.Select(fid => (fid, cutIdsArray: cutIdsArray))
-			.SelectMany(v => v.cutIdsArray, (tuple, cutId) => (tuple.fid, cutId))
+			.SelectMany(fid => cutIdsArray, (fid, cutId) => (fid, cutId))
 			.ToImmutableArray();
 
 		var connection = await _dbContext.Database.GetOpenConnectionAsync(ct);

@@ -27,7 +27,7 @@ public class CreateFacetFeatureRequestValidator : AbstractValidator<CreateFacetF
         {
             RuleFor(x => x.Name)
                 .MustAsync(async (name, ct) => await dbContext.FacetFeatures.AsQueryable()
-                    .AllAsync(lf => lf.Name != name.ToLowerInvariant().Trim(), ct))
+                    .AllAsync(ff => ff.Name != name.ToLowerInvariant().Trim(), ct))
                 .WithMessage("duplicate");
         });
     }

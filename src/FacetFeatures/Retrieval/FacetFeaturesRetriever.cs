@@ -34,14 +34,14 @@ public class FacetFeaturesRetriever
     {
         var query = _dbContext.FacetFeatures.AsQueryable()
             .AsNoTracking()
-            .OrderBy(lf => lf.Name)
-            .ThenBy(lf => lf.Id)
+            .OrderBy(ff => ff.Name)
+            .ThenBy(ff => ff.Id)
             .AsQueryable();
 
         if (!string.IsNullOrWhiteSpace(name))
         {
             name = name.ToLowerInvariant().Trim();
-            query = query.Where(lf => lf.Name.StartsWith(name));
+            query = query.Where(ff => ff.Name.StartsWith(name));
         }
         
         if (page.HasValue && pageCount.HasValue)
@@ -53,10 +53,10 @@ public class FacetFeaturesRetriever
         }
 
         return query
-            .Select(lf => new IdNameDto
+            .Select(ff => new IdNameDto
             {
-                Id = lf.Id,
-                Name = lf.Name
+                Id = ff.Id,
+                Name = ff.Name
             })
             .AsAsyncEnumerable();
     }
@@ -74,7 +74,7 @@ public class FacetFeaturesRetriever
         if (!string.IsNullOrWhiteSpace(name))
         {
             name = name.ToLowerInvariant().Trim();
-            query = query.Where(lf => lf.Name.StartsWith(name));
+            query = query.Where(ff => ff.Name.StartsWith(name));
         }
 
         return (uint) await query.CountAsync(ct);
@@ -88,7 +88,7 @@ public class FacetFeaturesRetriever
         CancellationToken ct = default)
     {
         var entity = await _dbContext.FacetFeatures.AsQueryable()
-            .Where(lf => lf.Id == id)
+            .Where(ff => ff.Id == id)
             .SingleOrDefaultAsync(ct);
 
         if (entity == null)

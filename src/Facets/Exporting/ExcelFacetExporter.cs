@@ -77,7 +77,7 @@ public class ExcelFacetExporter :
     public ExcelFacetExporter(
         IJsonObjectConverter<Dictionary<string, object?>> propertiesConverter,
         IOptions<FacetsExportOptions> exportOptions, 
-        FacetsRetriever facetsRetriever) : base()
+        FacetsRetriever facetsRetriever)
     {
         _propertiesConverter = propertiesConverter;
         _exportOptions = exportOptions.Value;

@@ -57,7 +57,7 @@ public class FacetManager
             var facetEntity = await _dbContext.Facets
                 .NotDeleted()
                 .Include(o => o.FacetTags)
-                ! .ThenInclude(o => o.Tag)
+                .ThenInclude(o => o.Tag)
                 .Include(o => o.Brand)
                 .FirstOrDefaultAsync(o => o.Id == facetId);
 
@@ -98,7 +98,7 @@ public class FacetManager
                 .NotDeleted()
                 .Where(o => facetsIds.Contains(o.Id))
                 .Include(o => o.FacetTags)
-                ! .ThenInclude(o => o.Tag)
+                .ThenInclude(o => o.Tag)
                 .Include(x => x.Brand)
                 .AsNoTracking()
                 .ToListAsync();
@@ -303,12 +303,12 @@ public class FacetManager
                 case FacetTagUpdateMode.Default:
                     if (facetEntity.FacetTags is not null)
                     {
-                        var facetTagsToRemove1 = facetEntity.FacetTags
+                        var unlistedFacetTags = facetEntity.FacetTags
                             .Where(o => !tagsIds.Contains(o.Tag.Id))
                             .ToList();
 
-                        _dbContext.RemoveRange(facetTagsToRemove1);
-                        await FacetTagsExportSoftDelete(facetTagsToRemove1);
+                        _dbContext.RemoveRange(unlistedFacetTags);
+                        await FacetTagsExportSoftDelete(unlistedFacetTags);
                     }
 
                     // add only tags which the facet does not have yet

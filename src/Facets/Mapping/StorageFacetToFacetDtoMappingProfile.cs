@@ -16,7 +16,7 @@ public class StorageFacetToFacetDtoMappingProfile : Profile
         // only its Id, with Name unset. Tag names come from each Tag navigation, so it must be
         // loaded. A null FacetTags gives null Tags, not an empty array. Cuts and AnalyticalMarkup
         // stay at their defaults.
-        this.CreateMap<Platform.Products.Storage.Facets.Facet, Facet>(MemberList.None)
+        CreateMap<Platform.Products.Storage.Facets.Facet, Facet>(MemberList.None)
             .ForMember(dest => dest.Properties, opt => opt.MapFrom<FacetPropertiesValueResolver>())
             .ForMember(dest => dest.FirstPublisher,
                 opt => opt.MapFrom(src => src.FirstPublisherId != null

@@ -25,11 +25,11 @@ public class FacetIdsRetriever
     var facetTableName = _dbContext.Model.FindEntityType(typeof(StorageFacet))!.GetTableName();
     var facetCutTableName = _dbContext.Model.FindEntityType(typeof(Storage.Facets.Cuts.FacetCut))!.GetTableName();
 
-    IQueryable<StorageFacet?> queryable;
+    IQueryable<StorageFacet> queryable;
 
     if (!string.IsNullOrWhiteSpace(nameWordStart) && cutId != null)
     {
-      var regex = FacetNameSearchRegexBuilder.BuildSql("^^" + nameWordStart! + "*", false);
+      var regex = FacetNameSearchRegexBuilder.BuildSql("^^" + nameWordStart + "*", false);
 
       queryable = _dbContext.Facets.FromSqlRaw(
         $"select f.* from {facetTableName} f " +
@@ -38,7 +38,7 @@ public class FacetIdsRetriever
     }
     else if (!string.IsNullOrWhiteSpace(nameWordStart))
     {
-      var regex = FacetNameSearchRegexBuilder.BuildSql("^^" + nameWordStart! + "*", false);
+      var regex = FacetNameSearchRegexBuilder.BuildSql("^^" + nameWordStart + "*", false);
 
       queryable = _dbContext.Facets.FromSqlRaw(
         $"select f.* from {facetTableName} f " +
@@ -59,24 +59,14 @@ public class FacetIdsRetriever
     queryable = queryable
       .AsNoTracking()
       .NotDeleted()
-      .Select(f => new StorageFacet { Id = f!.Id });
+      .Select(f => new StorageFacet { Id = f.Id });
 
-    var enumerator = queryable.BatchAsync(PageSize, ct)
-      .GetAsyncEnumerator(default);
-
-    try
+    await foreach (var batch in queryable.BatchAsync(PageSize, ct))
     {
-      while (await enumerator.MoveNextAsync())
+      foreach (var facet in batch)
       {
-        foreach (var facet in enumerator.Current)
-        {
-          yield return facet!.Id;
-        }
+        yield return facet.Id;
       }
-    }
-    finally
-    {
-      await enumerator.DisposeAsync();
     }
   }
 }

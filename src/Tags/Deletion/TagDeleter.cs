@@ -27,7 +27,7 @@ public class TagDeleter
 
         // TotalCount counts the ids as passed, duplicates included. For ids {a, a, b} with b
         // already deleted, the result is Total 3, Affected 1.
-        var theResult = new TotalAndAffectedCountDto
+        var result = new TotalAndAffectedCountDto
         {
             TotalCount = (uint) ids.Count(),
             AffectedCount = (uint) tags.Count()
@@ -45,9 +45,9 @@ public class TagDeleter
         catch (DbUpdateException)
         {
             // A failed save is reported as zero affected instead of throwing.
-            theResult.AffectedCount = 0;
+            result.AffectedCount = 0;
         }
 
-        return theResult;
+        return result;
     }
 }

@@ -23,7 +23,6 @@ public class WordCreator
         // and yielded twice.
         ImmutableArray<Word> entities = words
             .Where(w => w.Length > 1)
-            .ToImmutableArray()
             .Select(w => new Word()
             {
                 Id = IdByNameGenerator.Generate(w),

@@ -20,9 +20,9 @@ public class Refresher : CachedProcessor
     
     public async Task Refresh(CancellationToken ct = default)
     {
-        var value = (await _dbContext.Facets
+        var value = await _dbContext.Facets
             .AsQueryable()
-            .AverageAsync(f => f.MarkedUpByCutsPercent, ct));
+            .AverageAsync(f => f.MarkedUpByCutsPercent, ct);
 
         var model = new Average
         {
